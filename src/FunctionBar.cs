@@ -350,7 +350,9 @@ namespace pRoof
         }
         private void FunctionBar_FormClosed(object sender, FormClosedEventArgs e)
         {
-
+            ChangeClipboardChain(Handle, nextClipboardViewer);
+            for (int id = 201; id <= 209; id++)
+                HotKey.UnregisterHotKey(Handle, id);
         }
     }
 }
