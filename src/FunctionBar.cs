@@ -224,10 +224,13 @@ namespace pRoof
             {
                 case 0x308:
                     {
+                        // Each viewer must pass the message on so windows after it in the chain
+                        // still hear of the change, even one that the panel ignores.
+                        SendMessage(nextClipboardViewer, m.Msg, m.WParam, m.LParam);
                         //防抖動
                         if(debounce.IsRunning && debounce.Elapsed.TotalSeconds<1)
                         {
-                            // A second change within one second is neither passed on nor captured,
+                            // A second change within one second is passed on but not captured,
                             // and it restarts the window, so copies less than a second apart are
                             // all ignored.
                             debounce.Reset();
@@ -236,9 +239,6 @@ namespace pRoof
                         }
                         debounce.Reset();
                         debounce.Start();
-                        // Each viewer must pass the message on so windows after it in the chain
-                        // still hear of the change.
-                        SendMessage(nextClipboardViewer, m.Msg, m.WParam, m.LParam);
                         // The worker thread only hands off to the UI thread through Invoke in
                         // ClipboardDataChange.
                         Thread thread=new Thread(ClipboardDataChange);

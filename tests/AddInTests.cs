@@ -74,6 +74,37 @@ sealed class Session : IDisposable
     }
 }
 
+/// <summary>
+/// A window that joins the clipboard viewer chain through FunctionBar's own call before the panel
+/// does, so it is the panel's next viewer, and counts the notices passed on to it.
+/// </summary>
+class Chain : FunctionBar
+{
+    public sealed class Viewer : Form
+    {
+        public int Notices;
+        private readonly IntPtr next;
+
+        public Viewer()
+        {
+            next = (IntPtr)SetClipboardViewer((int)Handle);
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == 0x308)
+                Notices++;
+            base.WndProc(ref m);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            ChangeClipboardChain(Handle, next);
+            base.Dispose(disposing);
+        }
+    }
+}
+
 public class AddInTests
 {
     [Fact]
@@ -167,15 +198,19 @@ public class AddInTests
     }
 
     [Fact]
-    public void CopyWithinASecondOfAnotherIsIgnored()
+    public void CopyWithinASecondOfAnotherIsIgnoredButPassedOn()
     {
+        using (var next = new Chain.Viewer())
         using (var session = new Session())
         {
             session.Copy("first");
+            Session.Pump(() => next.Notices > 0);
+            int heard = next.Notices;
             Clipboard.SetText("second");
             Session.Pump(() => false, 1000);
             Assert.Equal("first", session.Slot(0).Text);
             Assert.Equal("", session.Slot(1).Text);
+            Assert.True(next.Notices > heard);
         }
     }
 
