@@ -241,10 +241,10 @@ namespace pRoof
                 {
                     KeyUp(this, kea);
                 }
-                // Both paths call CallNextHookEx, so setting Handled still lets every key reach
-                // other hooks and applications.
+                // A nonzero result stops the key, so setting Handled keeps it from other hooks
+                // and applications.
                 if (kea.Handled)
-                    return CallNextHookEx(hhook, code, wParam, ref lParam);
+                    return 1;
             }
 
             return CallNextHookEx(hhook, code, wParam, ref lParam);

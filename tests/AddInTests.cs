@@ -105,6 +105,18 @@ class Chain : FunctionBar
     }
 }
 
+/// <summary>
+/// Calls the hook procedure as Windows does for a key press.
+/// </summary>
+class KeyPress : KeyboardHook
+{
+    public int Down(Keys key)
+    {
+        var pressed = new keyboardHookStruct { vkCode = (int)key };
+        return hookProc(0, 0x100, ref pressed);
+    }
+}
+
 public class AddInTests
 {
     [Fact]
@@ -255,5 +267,9 @@ public class AddInTests
         Thread.Sleep(300);
         lock (keys)
             Assert.Equal(new[] { "down A", "up A" }, keys);
+
+        var blocking = new KeyPress();
+        blocking.KeyDown += (sender, e) => e.Handled = true;
+        Assert.NotEqual(0, blocking.Down(Keys.A));
     }
 }
