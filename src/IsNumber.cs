@@ -12,18 +12,16 @@ namespace pRoof
         /// <returns></returns>
         public static bool IsNumSpeed(string strNumber)
         {
-            // Accepts ".7", "0.8", "1" and "1.5"; the starred first branch also lets an empty
-            // string match.
-            string pattern = @"^(([0]*\.[7-9])*|([1-2]\.[0-9])|([1-2]))$";
+            // Accepts ".7", "0.8", "1", "1.5" and "2.0"; nothing above 2.0, nor an empty string.
+            string pattern = @"^(([0]*\.[7-9])|(1\.[0-9])|(2\.0)|([1-2]))$";
             Regex re = new Regex(pattern);
             return re.IsMatch(strNumber);
         }
 
         public static bool IsNumSetp(string strNumber)
         {
-            // Matches "12", "3." and "3.25" but no sign; the starred second branch also matches an
-            // empty string.
-            string pattern =  @"^((\d+(\.)?\d*)|(\d+(\.)?\d)*)$";
+            // Matches "12", "3." and "3.25" but no sign, nor an empty string.
+            string pattern =  @"^((\d+(\.)?\d*)|(\d+(\.)?\d))$";
             Regex re = new Regex(pattern);
             return re.IsMatch(strNumber);
         }

@@ -9,12 +9,15 @@ public class IsNumberTests
     {
         Assert.True(IsNumber.IsNumSpeed("0.8"));
         Assert.True(IsNumber.IsNumSpeed("1.5"));
-        Assert.True(IsNumber.IsNumSpeed(""));
+        Assert.True(IsNumber.IsNumSpeed("2.0"));
+        Assert.False(IsNumber.IsNumSpeed(""));
         Assert.False(IsNumber.IsNumSpeed("0.5"));
+        Assert.False(IsNumber.IsNumSpeed("2.5"));
         Assert.False(IsNumber.IsNumSpeed("3"));
 
         Assert.True(IsNumber.IsNumSetp("3.25"));
         Assert.True(IsNumber.IsNumSetp("3."));
+        Assert.False(IsNumber.IsNumSetp(""));
         Assert.False(IsNumber.IsNumSetp("-3"));
 
         Assert.True(IsNumber.IsNum("12\r\n"));
