@@ -74,6 +74,7 @@ namespace pRoof
             float dpi;
             Graphics graphics = Graphics.FromHwnd(IntPtr.Zero);
             dpi = graphics.DpiX;
+            graphics.Dispose();
             // Layout scales from 96 DPI; at 144 DPI rate is 1.5 and each 30-pixel row becomes 45.
             float rate = (dpi / 96);
 
