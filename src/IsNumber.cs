@@ -21,7 +21,7 @@ namespace pRoof
         public static bool IsNumSetp(string strNumber)
         {
             // Matches "12", "3." and "3.25" but no sign, nor an empty string.
-            string pattern =  @"^((\d+(\.)?\d*)|(\d+(\.)?\d))$";
+            string pattern =  @"^(\d+(\.)?\d*)$";
             Regex re = new Regex(pattern);
             return re.IsMatch(strNumber);
         }
