@@ -153,7 +153,7 @@ namespace pRoof
         /// New text goes into slot 0 and the text it held moves to a free slot or, failing that, to
         /// the next unlocked slot after lastCount.
         /// </summary>
-        private void RefreashClipboard(string data)
+        private void RefreshClipboard(string data)
         {
             bool empty = true;
             for (int i = 0; i < 10; i++)
@@ -217,7 +217,7 @@ namespace pRoof
             HotKey.RegisterHotKey(Handle, 209, HotKey.KeyModifiers.Ctrl, Keys.D9);
         }
 
-        private delegate void ClipboardDatae_delegate();
+        private delegate void ClipboardDataChange_delegate();
 
         protected override void WndProc(ref Message m)
         {
@@ -271,7 +271,7 @@ namespace pRoof
             {
                 // Clipboard calls need an STA thread, which a plain new Thread is not, so the read
                 // reruns on the UI thread.
-                this.Invoke(new ClipboardDatae_delegate(ClipboardDataChange));
+                this.Invoke(new ClipboardDataChange_delegate(ClipboardDataChange));
             }
             else
             {
@@ -288,7 +288,7 @@ namespace pRoof
                             if (info.Name != "Text")
                                 continue;
 
-                            RefreashClipboard(System.Windows.Forms.Clipboard.GetText());
+                            RefreshClipboard(System.Windows.Forms.Clipboard.GetText());
                         }
                     }
                 }
