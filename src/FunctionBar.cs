@@ -194,7 +194,6 @@ namespace pRoof
                 }
             }
             List<string> list = new List<string>();
-            list.Clear();
             for (int i = 0; i < 10; i++)
             {
                 list.Add(txb_QuickInput[i].Text);
@@ -258,7 +257,7 @@ namespace pRoof
                     {
                         // WParam carries the registered id, so Ctrl+3 arrives as 203 and types
                         // slot 3.
-                        wordApp.Selection.TypeText(txb_QuickInput[((int)m.WParam.ToInt32()) - 200].Text);
+                        wordApp.Selection.TypeText(txb_QuickInput[m.WParam.ToInt32() - 200].Text);
                         break;
                     }
             }

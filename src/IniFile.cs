@@ -31,7 +31,7 @@ namespace pRoof
             // Values longer than the 4096-character buffer come back cut short, and a missing key
             // or file yields the empty default.
             StringBuilder temp = new StringBuilder(4096);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 4096, path);
+            GetPrivateProfileString(Section, Key, "", temp, 4096, path);
             return temp.ToString();
         }
     }
