@@ -90,7 +90,7 @@ namespace pRoof
                 this.checkBox_QuickInput[i] = new CheckBox();
                 this.checkBox_QuickInput[i].AutoSize = true;
                 this.checkBox_QuickInput[i].Location = new System.Drawing.Point(10, offset_Y+5);
-                this.checkBox_QuickInput[i].Name = "checkBox_AutoIncludeTime" + i;
+                this.checkBox_QuickInput[i].Name = "checkBox_QuickInput_" + i;
                 this.checkBox_QuickInput[i].Size = new Size(77, 16);
                 this.checkBox_QuickInput[i].UseVisualStyleBackColor = true;
                 groupBox1.Controls.Add(this.checkBox_QuickInput[i]);

@@ -129,8 +129,8 @@ public class AddInTests
                 Assert.Equal("", session.Slot(i).Text);
             Assert.Equal("Ctrl + V", session.Find<Button>("but_QuickInput_0").Text);
             Assert.Equal("Ctrl + 9", session.Find<Button>("but_QuickInput_9").Text);
-            Assert.False(session.Find<CheckBox>("checkBox_AutoIncludeTime0").Visible);
-            Assert.True(session.Find<CheckBox>("checkBox_AutoIncludeTime1").Visible);
+            Assert.False(session.Find<CheckBox>("checkBox_QuickInput_0").Visible);
+            Assert.True(session.Find<CheckBox>("checkBox_QuickInput_1").Visible);
         }
     }
 
@@ -153,7 +153,7 @@ public class AddInTests
     {
         using (var session = new Session())
         {
-            session.Find<CheckBox>("checkBox_AutoIncludeTime1").Checked = true;
+            session.Find<CheckBox>("checkBox_QuickInput_1").Checked = true;
             session.Copy("one");
             Thread.Sleep(1100);
             session.Copy("two");
@@ -170,7 +170,7 @@ public class AddInTests
         {
             for (int i = 0; i < 10; i++)
                 session.Slot(i).Text = "old" + i;
-            session.Find<CheckBox>("checkBox_AutoIncludeTime1").Checked = true;
+            session.Find<CheckBox>("checkBox_QuickInput_1").Checked = true;
             session.Copy("new1");
             Thread.Sleep(1100);
             session.Copy("new2");
@@ -187,7 +187,7 @@ public class AddInTests
             for (int i = 1; i < 10; i++)
             {
                 session.Slot(i).Text = "locked" + i;
-                session.Find<CheckBox>("checkBox_AutoIncludeTime" + i).Checked = true;
+                session.Find<CheckBox>("checkBox_QuickInput_" + i).Checked = true;
             }
             var boxes = new List<string>();
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
